@@ -24,10 +24,10 @@ namespace DaltaNia.Services.Apis
         }
 
         /// <summary>
-        /// adType is compared against AdvertType.Reward to set the incentive flag; other values
+        /// adType is compared against AdType.Reward to set the incentive flag; other values
         /// report as non-incentive.
         /// </summary>
-        internal async Task<AsyncProcessResult> ReportEventAsync(string unitId, int adType, string eventType, string resourceId, string materialId, string rewardId)
+        internal async Task<AsyncProcessResult> ReportEventAsync(string unitId, AdType adType, string eventType, string resourceId, string materialId, string rewardId)
         {
             AsyncProcessResult result = await MServiceManager.GetService<AdvertisementService>()
                 .ReportEventAsync(unitId, adType, eventType, resourceId, materialId, rewardId).ConfigureAwait(false);

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 using DaltaNia.Models;
+using DaltaNia.Services.Common;
 using DaltaNia.Services.Core;
 using DaltaNia.Services.Core.Common;
 using DaltaNia.Services.Core.Transport;
@@ -35,7 +36,7 @@ namespace DaltaNia.Services.LogicService
             return await transport.RequestAsync<AsyncProcessResult<List<AdvertUnitEntity>>>();
         }
 
-        internal async Task<AsyncProcessResult> ReportEventAsync(string unitId, int adType, string eventType, string resourceId, string materialId, string rewardId)
+        internal async Task<AsyncProcessResult> ReportEventAsync(string unitId, AdType adType, string eventType, string resourceId, string materialId, string rewardId)
         {
             var transport = new NormalTransport();
             transport.Path = "/unit/event";
@@ -43,7 +44,7 @@ namespace DaltaNia.Services.LogicService
 
             // The server gets incentive as the quoted string "True" or "False", since
             // bool.ToString gives capitalised text.
-            var incentive = adType == (int)AdvertType.Reward;
+            var incentive = adType == AdType.Reward;
             var jsonContent = new StringBuilder();
             jsonContent.Append("{");
             // Values go into the JSON unescaped, so a quote or backslash in any argument breaks

@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 using DaltaNia.Models;
+using DaltaNia.Services.Common;
 using DaltaNia.Services.Core;
 using DaltaNia.Services.Core.Common;
 using DaltaNia.Services.Core.Transport;

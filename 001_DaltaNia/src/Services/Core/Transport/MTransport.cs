@@ -9,6 +9,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Crypto;
 using System.Net.Http;
+using DaltaNia.Services.Common;
 using DaltaNia.Services.Core.Common;
 using DaltaNia.Utilities;
 

@@ -1,0 +1,9 @@
+namespace DaltaNia.Models
+{
+    public enum AdType
+    {
+        Couplet,
+        Exit,
+        Reward
+    }
+}
