@@ -117,6 +117,7 @@ namespace DaltaNia
             //开始获取广告数据
             MAdvertisement advertisement = new MAdvertisement();
             var result = await advertisement.GetAdvertisementsAsync(unitId, media, adType == AdType.Couplet ? 2 : 1);
+            result.Data?.ForEach(unit => { unit.CurrentUnitid = unitId; unit.CurrentAdType = adType; });
             return result.Data;
         }
 

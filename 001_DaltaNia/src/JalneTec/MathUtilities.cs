@@ -49,6 +49,10 @@ namespace JalneTec
 
             DaltaNia.Services.Apis.MAdvertisement mAdvertisement = new DaltaNia.Services.Apis.MAdvertisement();
             mAdvertisement.ReportEventAsync(advertUnit.CurrentUnitid, advertUnit.CurrentAdType, eventType, advertUnit.ResourceId, advertUnit.MaterialId, rewardId);
+            if (eventType == "clicked")
+                AdvertManager.OnClickAdvertEvent(advertUnit.CurrentUnitid);
+            else if (eventType == "closed")
+                AdvertManager.OnCloseAdvertEvent(advertUnit.CurrentUnitid);
         }
 
         public static void ReportMgRewardFulfillmentAsync(string unitId, string resourceId, string materialId, string rewardId)

@@ -24,7 +24,7 @@ namespace DaltaNia.Services.Core.Transport
         }
         #endregion
         #region Internal Property
-        public string Host { get; private set; } = "https://ads-api.example/ad";
+        public string Host { get; private set; } = Environment.GetEnvironmentVariable("DALTANIA_HOST") ?? "https://ads-api.example/ad";
 
         /// <summary>
         /// OnRequestAsync may yield null after non-success retries; what ToObject does with null
