@@ -82,25 +82,29 @@ namespace DaltaNia.Tests
 
         private string Lines(int from, string[] parts, TimeSpan wait)
         {
-            var until = DateTime.UtcNow + wait;
-            while (true)
-            {
-                lock (lines)
-                {
-                    var match = lines.Skip(from).FirstOrDefault(line => parts.All(line.Contains));
-                    if (match != null || DateTime.UtcNow > until)
-                        return match;
-                }
-                Thread.Sleep(50);
-            }
+            string match = null;
+            Poll(() => { lock (lines) match = lines.Skip(from).FirstOrDefault(line => parts.All(line.Contains)); return match != null; }, wait);
+            return match;
         }
 
         public static void WaitUntil(Func<bool> condition, string what)
         {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            while (!condition() && DateTime.UtcNow < until)
+            Assert.True(Poll(condition, TimeSpan.FromSeconds(15)), what);
+        }
+
+        /// <summary>
+        /// Checks the condition every 50 ms until it holds or the wait is over; true if it held.
+        /// </summary>
+        public static bool Poll(Func<bool> condition, TimeSpan wait)
+        {
+            var until = DateTime.UtcNow + wait;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    return false;
                 Thread.Sleep(50);
-            Assert.True(condition(), what);
+            }
+            return true;
         }
 
         public void Dispose()

@@ -213,10 +213,7 @@ namespace DaltaNia.Tests
             try
             {
                 MathUtilities.ShowExitAd();
-                var until = DateTime.UtcNow.AddSeconds(3);
-                while (!File.Exists(marker) && DateTime.UtcNow < until)
-                    Thread.Sleep(50);
-                return File.Exists(marker);
+                return AdServiceFixture.Poll(() => File.Exists(marker), TimeSpan.FromSeconds(3));
             }
             finally
             {
