@@ -96,6 +96,7 @@ namespace DaltaNia.Tests
             AdServiceFixture.WaitUntil(() => ApplicationManager.AccessToken.Token != old.Token, "the refresh replaces the token");
             Assert.Equal(old.SessionId, ApplicationManager.AccessToken.SessionId);
             service.WaitForLine(0, "GET /session/refresh", old.SessionId);
+            Assert.DoesNotContain(old.RefreshToken, File.ReadAllText("\\AppData\\LorriLinLog.txt"));
 
             var expired = new AccessTokenEntity { Token = ApplicationManager.AccessToken.Token, SessionId = old.SessionId, RefreshToken = "expired" };
             typeof(ApplicationManager).GetProperty("AccessToken").SetValue(null, expired);
@@ -128,7 +129,7 @@ namespace DaltaNia.Tests
                 var mark = service.Mark();
                 var reward = (await MathUtilities.OpenAdvert("reward-video", "video", AdType.Reward)).Single();
                 MathUtilities.ReportAdEvent("clicked", reward);
-                service.WaitForLine(mark, device.Concat(new[] { "POST /unit/event", "\"incentive\":\"True\"", "\"type\":\"clicked\"", "\"unitId\":\"reward-video\"", "\"resourceId\":\"res-201\"", "\"materialId\":\"mat-201\"" }).ToArray());
+                service.WaitForLine(mark, device.Concat(new[] { "POST /unit/event", "\"incentive\":\"True\"", "\"type\":\"clicked\"", "\"unitId\":\"reward-video\"", "\"resourceId\":\"res-201\"", "\"materialId\":\"mat-201\"", "\"rewardId\":\"coins-50\"" }).ToArray());
 
                 var banner = (await MathUtilities.OpenAdvert("banner-main", "image", AdType.Couplet))[1];
                 MathUtilities.ReportAdEvent("closed", banner);
@@ -191,7 +192,19 @@ namespace DaltaNia.Tests
         {
             var unit = (await MathUtilities.OpenAdvert("banner-main", "image", AdType.Reward)).Single();
             var token = ApplicationManager.AccessToken;
-            Assert.Equal("https://feedback.ad.example?did=" + service.DeviceId + "&sessionId=" + token.SessionId + "&token=" + token.Token + "&appId=app-1&unitId=banner-main&resourceId=res-101&materialId=mat-101", MathUtilities.GetFeedbackURL(unit));
+            Assert.Equal("https://feedback.ad.example?did=" + Uri.EscapeDataString(service.DeviceId) + "&sessionId=" + token.SessionId + "&token=" + token.Token + "&appId=app-1&unitId=banner-main&resourceId=res-101&materialId=mat-101", MathUtilities.GetFeedbackURL(unit));
+        }
+
+        [Fact]
+        public async Task FeedbackSendsTheReasonAsWritten()
+        {
+            var mark = service.Mark();
+            var reason = "The \"skip\" button hides C:\\Games";
+            Assert.True((await new DaltaNia.Services.Apis.MAdvertisement().FeedbackAsync("banner-main", "res-101", "mat-101", reason, new DateTime(2026, 12, 18, 9, 30, 0))).ReturnValue);
+            var line = service.WaitForLine(mark, "POST /feedback/one");
+            var body = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(line.Substring(line.IndexOf('{')));
+            Assert.Equal(reason, body["reason"]);
+            Assert.Equal(ApplicationManager.AccessToken.SessionId, body["sessionId"]);
         }
 
         /// <summary>

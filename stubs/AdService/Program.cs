@@ -76,7 +76,7 @@ namespace AdService
                     return Reply(true, null);
             }
 
-            var endpoints = new[] { "GET /installation/applications/to/be/installed", "POST /installation/applications/installed", "GET /unit/materials", "POST /unit/event" };
+            var endpoints = new[] { "GET /installation/applications/to/be/installed", "POST /installation/applications/installed", "GET /unit/materials", "POST /unit/event", "POST /feedback/one" };
             if (!endpoints.Contains(endpoint))
                 return null;
             var authorization = request.Headers["Authorization"] ?? "";

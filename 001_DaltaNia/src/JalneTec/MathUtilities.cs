@@ -38,13 +38,13 @@ namespace JalneTec
         }
 
         /// <summary>
-        /// Only Exit units pass their RewardId; every other type sends an empty reward id. The
+        /// Only Reward units pass their RewardId; every other type sends an empty reward id. The
         /// report is started but not awaited, so callers never see whether it failed.
         /// </summary>
         public static void ReportAdEvent(string eventType, AdvertUnitEntity advertUnit)
         {
             string rewardId = "";
-            if (advertUnit.CurrentAdType == AdType.Exit)
+            if (advertUnit.CurrentAdType == AdType.Reward)
                 rewardId = advertUnit.RewardId;
 
             DaltaNia.Services.Apis.MAdvertisement mAdvertisement = new DaltaNia.Services.Apis.MAdvertisement();
@@ -67,11 +67,12 @@ namespace JalneTec
 
         /// <summary>
         /// The token and session id come from ApplicationManager.AccessToken, so this throws if
-        /// setup has not succeeded yet. Values are joined without URL encoding.
+        /// setup has not succeeded yet. The Base64 device id is URL-encoded, so that a "+" in it is
+        /// not read as a space; the other values are joined as they are.
         /// </summary>
         public static string GetFeedbackURL(AdvertUnitEntity advertUnitEntity)
         {
-            string url = "https://feedback.ad.example?did=" + DeviceInfo.Instance.DeviceId + "&sessionId=" + ApplicationManager.AccessToken.SessionId + "&token=" + ApplicationManager.AccessToken.Token + "&appId=" + ApplicationManager.AppKey + "&unitId=" + advertUnitEntity.CurrentUnitid + "&resourceId=" + advertUnitEntity.ResourceId + "&materialId=" + advertUnitEntity.MaterialId;
+            string url = "https://feedback.ad.example?did=" + System.Uri.EscapeDataString(DeviceInfo.Instance.DeviceId) + "&sessionId=" + ApplicationManager.AccessToken.SessionId + "&token=" + ApplicationManager.AccessToken.Token + "&appId=" + ApplicationManager.AppKey + "&unitId=" + advertUnitEntity.CurrentUnitid + "&resourceId=" + advertUnitEntity.ResourceId + "&materialId=" + advertUnitEntity.MaterialId;
             return url;
         }
     }

@@ -9,20 +9,22 @@ namespace DaltaNia.Services
         private static readonly Dictionary<Type, IService> Services = new Dictionary<Type, IService>();
 
         /// <summary>
-        /// The cache is not synchronised, so concurrent first calls for the same type can race on
-        /// Add.
+        /// The cache is locked, so concurrent first calls for the same type share one instance.
         /// </summary>
         public static T GetService<T>() where T : IService, new()
         {
-            if (Services.TryGetValue(typeof(T), out var exist))
+            lock (Services)
             {
-                return (T)exist;
-            }
-            else
-            {
-                var instance = new T();
-                Services.Add(typeof(T), instance);
-                return instance;
+                if (Services.TryGetValue(typeof(T), out var exist))
+                {
+                    return (T)exist;
+                }
+                else
+                {
+                    var instance = new T();
+                    Services.Add(typeof(T), instance);
+                    return instance;
+                }
             }
         }
     }

@@ -44,7 +44,7 @@ namespace DaltaNia.Services.Apis
         }
 
         /// <summary>
-        /// A null list throws before any request; an empty list still sends one empty package name.
+        /// An empty list sends an empty array of package names.
         /// </summary>
         internal async Task<AsyncProcessResult> InstallPendingAppsAsync(string sessionId, List<string> listApps)
         {

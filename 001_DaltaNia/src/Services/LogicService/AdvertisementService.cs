@@ -8,6 +8,7 @@ using DaltaNia.Services.Common;
 using DaltaNia.Services.Core;
 using DaltaNia.Services.Core.Common;
 using DaltaNia.Services.Core.Transport;
+using DaltaNia.Utilities;
 
 namespace DaltaNia.Services.LogicService
 {
@@ -85,7 +86,7 @@ namespace DaltaNia.Services.LogicService
             jsonContent.Append(",\"unitId\":\"" + unitId + "\"");
             jsonContent.Append(",\"resourceId\":\"" + resourceId + "\"");
             jsonContent.Append(",\"materialId\":\"" + materialId + "\"");
-            jsonContent.Append(",\"reason\":\"" + reason + "\"");
+            jsonContent.Append(",\"reason\":" + JsonHelper.ToJson(reason));
             // Format "yyyy-MM-dd HH:mm:ss" uses the 24-hour clock and carries no zone, so the
             // caller decides local versus UTC.
             jsonContent.Append(",\"update\":\"" + updateTime.ToString("yyyy-MM-dd HH:mm:ss") + "\"");

@@ -75,8 +75,7 @@ namespace DaltaNia.Services.LogicService
         }
 
         /// <summary>
-        /// Reports installed packages; an empty list yields {"packages":[""]}, one empty entry
-        /// rather than an empty array, and a null list throws in string.Join.
+        /// Reports installed packages; an empty list yields {"packages":[]}.
         /// </summary>
         internal async Task<AsyncProcessResult> InstallPendingAppsAsync(string sessionId, List<string> listApps)
         {
@@ -87,11 +86,11 @@ namespace DaltaNia.Services.LogicService
             transport.Parameters.Add("sessionId", sessionId);
 
             StringBuilder formatJson = new StringBuilder();
-            // Package names are joined unescaped between quotes, e.g. [a,b] becomes
+            // Package names are serialised as a JSON array, e.g. [a,b] becomes
             // {"packages":["a","b"]}.
-            formatJson.Append("{\"packages\":[\"");
-            formatJson.Append(string.Join("\",\"", listApps));
-            formatJson.Append("\"]}");
+            formatJson.Append("{\"packages\":");
+            formatJson.Append(JsonHelper.ToJson(listApps));
+            formatJson.Append("}");
             transport.JsonContent = formatJson.ToString();
             transport.TryAddAuthorization();
             return await transport.RequestAsync();

@@ -13,7 +13,9 @@ namespace DaltaNia.Services.Core.Transport
         protected override async Task<string> OnRequestAsync()
         {
             var url = BuildUrl();
-            LogHelper.WriteLog(url);
+            // The query is left out of the log, since it can carry the signature, session id and
+            // refresh token.
+            LogHelper.WriteLog(Host + Path);
             
             // Sets the process-wide protocol, which affects every other ServicePointManager
             // connection in the app.
