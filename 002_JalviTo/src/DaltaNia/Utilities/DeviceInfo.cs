@@ -548,9 +548,11 @@ namespace DaltaNia.Utilities
 
                 // PhysicalAddress.ToString gives twelve hex digits with no separators, and this
                 // splits them into six pairs, so "001122AABBCC" becomes "00:11:22:AA:BB:CC". This
-                // colon form differs from the dash form produced by GetMacAddress.
-                this.LocalMacAddress = string.Join(":", Enumerable.Range(0, 6)
-                    .Select(i => mac.Substring(i * 2, 2)));
+                // colon form differs from the dash form produced by GetMacAddress. An adapter with
+                // a shorter or no hardware address, such as a VPN, leaves the MAC as it was.
+                if (mac.Length >= 12)
+                    this.LocalMacAddress = string.Join(":", Enumerable.Range(0, 6)
+                        .Select(i => mac.Substring(i * 2, 2)));
 
                 // 2. IPv4 地址和子网掩码
                 var ipv4 = ipProps.UnicastAddresses
