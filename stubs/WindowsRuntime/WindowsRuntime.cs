@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows Runtime APIs that 002_JalviTo calls (DeviceInfo.cs and SecurityHelper.cs),
+ * Stand-in for the Windows Runtime APIs that JalviTo calls (DeviceInfo.cs and SecurityHelper.cs),
  * so that it builds and runs off Windows. It holds only the members those files call. Each answer is
  * computed from this machine (culture, region, OS version, machine name, network adapters, the
  * running program) or from its input; the crypto members really hash and encode.
