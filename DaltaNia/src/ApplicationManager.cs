@@ -143,7 +143,7 @@ namespace DaltaNia
                 bool stopRefreshTokenTimer = false;
                 try
                 {
-                    _refreshTokenTimer.Change(-1, -1);
+                    _refreshTokenTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     MInitialization initialization = new MInitialization();
                     var result = await initialization.RefreshTokenAsync(AccessToken.RefreshToken, AccessToken.SessionId).ConfigureAwait(false);
                     // A failed refresh stops the timer and runs the whole setup again. That setup
