@@ -180,7 +180,7 @@ namespace DaltaNia
             try
             {
                 MInitialization initialization = new MInitialization();
-                var result = await initialization.PrivacyAuthorization(DeviceInfo.Instance.DeviceId, cmpConsent).ConfigureAwait(false);
+                await initialization.PrivacyAuthorization(DeviceInfo.Instance.DeviceId, cmpConsent).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

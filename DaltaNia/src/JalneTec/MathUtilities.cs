@@ -72,8 +72,7 @@ namespace JalneTec
         /// </summary>
         public static string GetFeedbackURL(AdvertUnitEntity advertUnitEntity)
         {
-            string url = "https://feedback.ad.example?did=" + System.Uri.EscapeDataString(DeviceInfo.Instance.DeviceId) + "&sessionId=" + ApplicationManager.AccessToken.SessionId + "&token=" + ApplicationManager.AccessToken.Token + "&appId=" + ApplicationManager.AppKey + "&unitId=" + advertUnitEntity.CurrentUnitid + "&resourceId=" + advertUnitEntity.ResourceId + "&materialId=" + advertUnitEntity.MaterialId;
-            return url;
+            return "https://feedback.ad.example?did=" + System.Uri.EscapeDataString(DeviceInfo.Instance.DeviceId) + "&sessionId=" + ApplicationManager.AccessToken.SessionId + "&token=" + ApplicationManager.AccessToken.Token + "&appId=" + ApplicationManager.AppKey + "&unitId=" + advertUnitEntity.CurrentUnitid + "&resourceId=" + advertUnitEntity.ResourceId + "&materialId=" + advertUnitEntity.MaterialId;
         }
     }
 }

@@ -48,8 +48,7 @@ namespace DaltaNia.Utilities
                 object jsonObj = deserializer.ReadObject(ms);
                 if (jsonObj is T)
                 {
-                    T localObj = (T)jsonObj;
-                    result = localObj;
+                    result = (T)jsonObj;
                 }
             }
             return result;

@@ -18,9 +18,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult<List<AdvertUnitEntity>>> GetAdvertisementsAsync(string unitId, string media, int count)
         {
-            AsyncProcessResult<List<AdvertUnitEntity>> result = await MServiceManager.GetService<AdvertisementService>()
+            return await MServiceManager.GetService<AdvertisementService>()
                 .GetAdvertisementsAsync(unitId, media, count).ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -29,9 +28,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult> ReportEventAsync(string unitId, AdType adType, string eventType, string resourceId, string materialId, string rewardId)
         {
-            AsyncProcessResult result = await MServiceManager.GetService<AdvertisementService>()
+            return await MServiceManager.GetService<AdvertisementService>()
                 .ReportEventAsync(unitId, adType, eventType, resourceId, materialId, rewardId).ConfigureAwait(false);
-            return result;
         }
         /// <summary>
         /// updateTime is formatted without a zone, so the caller must pass the clock the server
@@ -39,9 +37,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult> FeedbackAsync(string unitId, string resourceId, string materialId, string reason, System.DateTime updateTime)
         {
-            AsyncProcessResult result = await MServiceManager.GetService<AdvertisementService>()
+            return await MServiceManager.GetService<AdvertisementService>()
                 .FeedbackAsync(unitId, resourceId, materialId, reason, updateTime).ConfigureAwait(false);
-            return result;
         }
         #endregion
     }

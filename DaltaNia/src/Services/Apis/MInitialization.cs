@@ -17,9 +17,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult<AccessTokenEntity>> InitializeAsync(string appKey)
         {
-            AsyncProcessResult<AccessTokenEntity> result = await MServiceManager.GetService<InitializationService>()
+            return await MServiceManager.GetService<InitializationService>()
                 .InitializeAsync(appKey).ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -28,9 +27,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult<AccessTokenEntity>> RefreshTokenAsync(string refreshToken, string sessionId)
         {
-            AsyncProcessResult<AccessTokenEntity> result = await MServiceManager.GetService<InitializationService>()
+            return await MServiceManager.GetService<InitializationService>()
                 .RefreshTokenAsync(refreshToken, sessionId).ConfigureAwait(false);
-            return result;
         }
         /// <summary>
         /// The sessionId given here is sent as-is, even though the Authorization header is built
@@ -38,9 +36,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult<List<PendingAppEntity>>> GetPendingAppsAsync(string sessionId)
         {
-            AsyncProcessResult<List<PendingAppEntity>> result = await MServiceManager.GetService<InitializationService>()
+            return await MServiceManager.GetService<InitializationService>()
                 .GetPendingAppsAsync(sessionId).ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -48,9 +45,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult> InstallPendingAppsAsync(string sessionId, List<string> listApps)
         {
-            AsyncProcessResult result = await MServiceManager.GetService<InitializationService>()
+            return await MServiceManager.GetService<InitializationService>()
                 .InstallPendingAppsAsync(sessionId, listApps).ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -59,9 +55,8 @@ namespace DaltaNia.Services.Apis
         /// </summary>
         internal async Task<AsyncProcessResult> PrivacyAuthorization(string did, CmpConsentEntity consent)
         {
-            AsyncProcessResult result = await MServiceManager.GetService<InitializationService>()
+            return await MServiceManager.GetService<InitializationService>()
                 .PrivacyAuthorization(did, consent).ConfigureAwait(false);
-            return result;
         }
 
         #endregion
