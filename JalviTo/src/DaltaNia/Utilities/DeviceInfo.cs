@@ -391,9 +391,8 @@ namespace DaltaNia.Utilities
             {
                 var mbs = new ManagementClass("Win32_BaseBoard");
                 var mbcol = mbs.GetInstances();
-                foreach (var o in mbcol)
+                foreach (ManagementObject mo in mbcol)
                 {
-                    var mo = (ManagementObject)o;
                     serial = mo.Properties["SerialNumber"].Value.ToString();
                     break;
                 }
@@ -416,9 +415,8 @@ namespace DaltaNia.Utilities
             {
                 var mbs = new ManagementClass("Win32_BIOS");
                 var mbcol = mbs.GetInstances();
-                foreach (var o in mbcol)
+                foreach (ManagementObject mo in mbcol)
                 {
-                    var mo = (ManagementObject)o;
                     serial = mo.Properties["SerialNumber"].Value.ToString();
                 }
             }
@@ -440,9 +438,8 @@ namespace DaltaNia.Utilities
             {
                 var mbs = new ManagementClass("Win32_Processor");
                 var mbcol = mbs.GetInstances();
-                foreach (var o in mbcol)
+                foreach (ManagementObject mo in mbcol)
                 {
-                    var mo = (ManagementObject)o;
                     cpuId = mo.Properties["ProcessorId"].Value.ToString();
                 }
             }
@@ -464,9 +461,8 @@ namespace DaltaNia.Utilities
             {
                 var mbs = new ManagementClass("Win32_DiskDrive");
                 var mbcol = mbs.GetInstances();
-                foreach (var o in mbcol)
+                foreach (ManagementObject mo in mbcol)
                 {
-                    var mo = (ManagementObject)o;
                     serial = mo.Properties["SerialNumber"].Value.ToString();
                     break;
                 }
@@ -493,9 +489,8 @@ namespace DaltaNia.Utilities
             {
                 var query = new ManagementClass("Win32_NetworkAdapterConfiguration");
                 var moc = query.GetInstances();
-                foreach (var o in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    var mo = (ManagementObject)o;
                     if ((bool)mo["IPEnabled"])
                     {
                         string[] addresses = mo["IPAddress"] as string[];

@@ -22,8 +22,7 @@ namespace DaltaNia.Utilities
             var bufferValue = CryptographicBuffer.ConvertStringToBinary(value, BinaryStringEncoding.Utf8);
             var hashAlgorithm = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Md5);
             var digest = hashAlgorithm.HashData(bufferValue);
-            var base64 = CryptographicBuffer.EncodeToBase64String(digest);
-           return base64;
+            return CryptographicBuffer.EncodeToBase64String(digest);
         }
 
         /// <summary>
@@ -39,9 +38,7 @@ namespace DaltaNia.Utilities
             var bufferHash = objHash.GetValueAndReset();
             // This is the hex form of the same digest, 32 characters long, so Md5 and Md5Hash
             // results for one input cannot be compared as strings.
-            var md5String = CryptographicBuffer.EncodeToHexString(bufferHash);
-
-            return md5String;
+            return CryptographicBuffer.EncodeToHexString(bufferHash);
         }
     }
 }
